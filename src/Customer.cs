@@ -119,6 +119,8 @@ namespace BusinessServices
                 //Start Building DataAccessLayer Code - 2 of 2
                 m_oCn.Open();
                 m_oTrans = m_oCn.BeginTransaction();
+                m_oDA.InsertCommand.Connection = m_oDA.UpdateCommand.Connection = m_oDA.DeleteCommand.Connection = m_oCn;
+                m_oDA.InsertCommand.Transaction = m_oDA.UpdateCommand.Transaction = m_oDA.DeleteCommand.Transaction = m_oTrans;
                 // Update returns the number of rows it affected, so two added rows and one deleted
                 // row give 3, and the message reads "3 Customer Records Were Updated".
                 iRows = m_oDA.Update(oDS, m_sClassName);

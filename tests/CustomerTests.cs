@@ -57,5 +57,21 @@ namespace BusinessServices
             Assert.Equal("Graz", FindRow(oDS, "SAV03")["City"]);
         }
 
+        [Fact]
+        public void SaveDataRollsBackAllRowsWhenOneFails ()
+        {
+            Customer oCustomer = new Customer();
+            DataSet oDS = oCustomer.GetData();
+            oDS.Tables["Customer"].Rows.Add("DUP01", "Taken Key", null, null, null);
+            Assert.Equal("1 Customer Records Were Updated", oCustomer.SaveData(oDS));
+
+            oDS = oCustomer.GetData();
+            oDS.Tables["Customer"].Rows.Add("GOOD1", "Good Row", null, null, null);
+            oDS.Tables["Customer"].Rows.Add("DUP01", "Same Key", null, null, null);
+            Assert.StartsWith("Records were not updated", oCustomer.SaveData(oDS));
+
+            Assert.Null(FindRow(oCustomer.GetData(), "GOOD1"));
+        }
+
     }
 }
