@@ -99,9 +99,10 @@ class Session(socketserver.StreamRequestHandler):
             cursor = self.db.execute(sql, parameters)
         except sqlite3.Error as e:
             return error(str(e)) + done(0xFE if end else 0xFD, 2, 0, 0)
+        status = 0x11 if end else 0x10  # DONE_COUNT, and DONE_MORE before the DONEPROC
         if not cursor.description:
             # The client counts rows for any command code but SELECT (0xC1)
-            return done(kind, 0x11 if end else 0x10, 0xC3, cursor.rowcount) + end
+            return done(kind, status, 0xC3, cursor.rowcount) + end
         result = struct.pack('<BH', 0x81, len(cursor.description))
         for column in cursor.description:
             result += struct.pack('<IHBH', 0, 1, 0xE7, 8000) + COLLATION + b_varchar(column[0])
@@ -111,7 +112,7 @@ class Session(socketserver.StreamRequestHandler):
             for value in row:
                 text = None if value is None else str(value).encode('utf-16-le')
                 result += b'\xff\xff' if text is None else struct.pack('<H', len(text)) + text
-        return result + done(kind, 0x11 if end else 0x10, 0xC1, len(rows)) + end
+        return result + done(kind, status, 0xC1, len(rows)) + end
 
 
 if __name__ == '__main__':
