@@ -110,8 +110,11 @@ class Session(socketserver.StreamRequestHandler):
         for row in rows:
             result += b'\xD1'
             for value in row:
-                text = None if value is None else str(value).encode('utf-16-le')
-                result += b'\xff\xff' if text is None else struct.pack('<H', len(text)) + text
+                if value is None:
+                    result += b'\xff\xff'
+                else:
+                    text = str(value).encode('utf-16-le')
+                    result += struct.pack('<H', len(text)) + text
         return result + done(kind, status, 0xC1, len(rows)) + end
 
 
