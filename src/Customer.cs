@@ -74,6 +74,7 @@ namespace BusinessServices
             SqlCommand cmdI = null;
             cmdI = new SqlCommand(sql, m_oCn);
             cmdI.CommandType = CommandType.Text;
+            cmdI.UpdatedRowSource = UpdateRowSource.None;
             cmdI.Parameters.Add(new SqlParameter("@CompanyName", SqlDbType.NVarChar, 40, "CompanyName"));
             cmdI.Parameters.Add(new SqlParameter("@ContactName", SqlDbType.NVarChar, 30, "ContactName"));
             cmdI.Parameters.Add(new SqlParameter("@City", SqlDbType.NVarChar, 15, "City"));
@@ -98,6 +99,7 @@ namespace BusinessServices
             m_oDA.UpdateCommand = cmdU;
             m_oDA.DeleteCommand = cmdD;
             m_oDA.InsertCommand = cmdI;
+            m_oDA.AcceptChangesDuringUpdate = false;
 
             //Start Building DataAccessLayer Code - 6 of 6
             m_oCn = null;
@@ -122,9 +124,11 @@ namespace BusinessServices
                 m_oDA.InsertCommand.Connection = m_oDA.UpdateCommand.Connection = m_oDA.DeleteCommand.Connection = m_oCn;
                 m_oDA.InsertCommand.Transaction = m_oDA.UpdateCommand.Transaction = m_oDA.DeleteCommand.Transaction = m_oTrans;
                 // Update returns the number of rows it affected, so two added rows and one deleted
-                // row give 3, and the message reads "3 Customer Records Were Updated".
+                // row give 3, and the message reads "3 Customer Records Were Updated". The rows
+                // keep their changes until the commit, so a rolled back save can be made again.
                 iRows = m_oDA.Update(oDS, m_sClassName);
                 m_oTrans.Commit();
+                oDS.Tables[m_sClassName].AcceptChanges();
                 sRet = iRows + " Customer Records Were Updated";
 
                 

@@ -67,10 +67,15 @@ namespace BusinessServices
 
             oDS = oCustomer.GetData();
             oDS.Tables["Customer"].Rows.Add("GOOD1", "Good Row", null, null, null);
-            oDS.Tables["Customer"].Rows.Add("DUP01", "Same Key", null, null, null);
+            DataRow oBad = oDS.Tables["Customer"].Rows.Add("DUP01", "Same Key", null, null, null);
             Assert.StartsWith("Records were not updated", oCustomer.SaveData(oDS));
 
             Assert.Null(FindRow(oCustomer.GetData(), "GOOD1"));
+
+            // Once the failing row is put right, the same data set saves both rows.
+            oBad["CustomerID"] = "GOOD2";
+            Assert.Equal("2 Customer Records Were Updated", oCustomer.SaveData(oDS));
+            Assert.NotNull(FindRow(oCustomer.GetData(), "GOOD1"));
         }
 
     }
