@@ -111,7 +111,7 @@ namespace BusinessServices
 
             string sRet = "";
             long iRows = 0;
-            SqlTransaction m_oTrans = null;
+            SqlTransaction oTrans = null;
 
             //Start Building DataAccessLayer Code - 1 of 2
             try {
@@ -120,14 +120,14 @@ namespace BusinessServices
 
                 //Start Building DataAccessLayer Code - 2 of 2
                 m_oCn.Open();
-                m_oTrans = m_oCn.BeginTransaction();
+                oTrans = m_oCn.BeginTransaction();
                 m_oDA.InsertCommand.Connection = m_oDA.UpdateCommand.Connection = m_oDA.DeleteCommand.Connection = m_oCn;
-                m_oDA.InsertCommand.Transaction = m_oDA.UpdateCommand.Transaction = m_oDA.DeleteCommand.Transaction = m_oTrans;
+                m_oDA.InsertCommand.Transaction = m_oDA.UpdateCommand.Transaction = m_oDA.DeleteCommand.Transaction = oTrans;
                 // Update returns the number of rows it affected, so two added rows and one deleted
                 // row give 3, and the message reads "3 Customer Records Were Updated". The rows
                 // keep their changes until the commit, so a rolled back save can be made again.
                 iRows = m_oDA.Update(oDS, m_sClassName);
-                m_oTrans.Commit();
+                oTrans.Commit();
                 oDS.Tables[m_sClassName].AcceptChanges();
                 sRet = iRows + " Customer Records Were Updated";
 
@@ -135,13 +135,13 @@ namespace BusinessServices
             } catch (Exception e) {
                 // The transaction is null when opening the connection fails, and only a
                 // transaction that was begun is rolled back.
-                if (m_oTrans != null)
-                    m_oTrans.Rollback();
+                if (oTrans != null)
+                    oTrans.Rollback();
                 // The exception text follows the fixed prefix directly, with no space or separator
                 // between them.
                 sRet = "Records were not updated" + e.Message.ToString();
             } finally {
-                m_oTrans = null;
+                oTrans = null;
                 // The connection is closed and released here, so every call builds a fresh
                 // connection through InitializeConnection.
                 m_oCn.Close();
