@@ -139,7 +139,7 @@ namespace BusinessServices
                     oTrans.Rollback();
                 // The exception text follows the fixed prefix directly, with no space or separator
                 // between them.
-                sRet = "Records were not updated" + e.Message.ToString();
+                sRet = "Records were not updated" + e.Message;
             } finally {
                 oTrans = null;
                 // The connection is closed and released here, so every call builds a fresh
